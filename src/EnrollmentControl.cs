@@ -560,7 +560,7 @@ namespace ZenveNia
             }
         }
 
-        public void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             reset = true;
 

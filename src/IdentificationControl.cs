@@ -329,7 +329,7 @@ namespace ZenveNia
         /// Dispose object
         /// </summary>
         /// <param name="disposing"></param>
-        public void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
             {
