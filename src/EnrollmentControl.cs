@@ -79,11 +79,13 @@ namespace ZenveNia
         private string m_deleteTitleText = string.Empty;
         private string m_badenrollmentText = string.Empty;
         private string m_badenrollmentTitleText = string.Empty;
+        // The culture set by the host, or null for the thread's; Cancel reloads the strings in it.
+        private CultureInfo m_cultureInfo;
         /// <summary>
         /// Setting a culture name reloads every localized string. A name the system does not know
         /// makes the CultureInfo constructor throw.
         /// </summary>
-        public string CultureInfo { set { InitializeResources(new System.Globalization.CultureInfo(value)); } }
+        public string CultureInfo { set { m_cultureInfo = new System.Globalization.CultureInfo(value); InitializeResources(m_cultureInfo); } }
 
         private volatile bool reset;
 
@@ -123,17 +125,21 @@ namespace ZenveNia
                 return returnValue;
             }
             // Ignored while enrolling. Setting a bit shows finger i as enrolled, but clearing a
-            // bit does not reset its image. m_currentFingerCount is not changed.
+            // bit does not reset its image. m_currentFingerCount becomes the number of set bits.
             set
             {
                 if (!m_bThreadLock)
                 {
+                    m_currentFingerCount = 0;
                     for (int i = 0; i < 10; i++)
                     {
                         fingerEnrolled[i] = ((((value >> i) % 2) == 1) ? true : false);
 
                         if (fingerEnrolled[i])
                         {
+                            m_currentFingerCount++;
+                            fingerImage[i].Dispose();
+                            fingerSmallImage[i].Dispose();
                             fingerImage[i] = (Bitmap)Properties.Resources.On1.Clone();
                             fingerSmallImage[i] = (Bitmap)Properties.Resources.On1.Clone();
                         }
@@ -406,12 +412,12 @@ namespace ZenveNia
                     {
                         // Device was removed, communication failed, or some other serious error.
                         // In any of these cases we should abort capture and re-open the reader.
-                        UpdateView(m_captureResult.ResultCode, MessageType.CaptureError, string.Empty);
+                        UpdateView(m_result, MessageType.CaptureError, string.Empty);
                     }
                     else
                     {
                         //This is the canceling path.
-                        UpdateView(m_captureResult.ResultCode, MessageType.Cancel, string.Empty);
+                        UpdateView(m_result, MessageType.Cancel, string.Empty);
                     }
                     reset = true;
                     break;
@@ -549,7 +555,7 @@ namespace ZenveNia
                 UninitializeEnrollmentView();
 
                 //initialize resources for internationalization
-                InitializeResources(null);
+                InitializeResources(m_cultureInfo);
 
                 // This is the result of the last reader open or status call, not of the cancel.
                 return m_result;
@@ -601,7 +607,7 @@ namespace ZenveNia
             UninitializeEnrollmentView();
 
             //initialize resources for internationalization
-            InitializeResources(null);
+            InitializeResources(m_cultureInfo);
         }
 
         private void InitializeHands()
@@ -817,7 +823,7 @@ namespace ZenveNia
                 {
                     // Each finger polygon is filled with a texture from its own image, so enrolled
                     // and unenrolled fingers get different pictures.
-                    using (Bitmap bitmap = new Bitmap((Bitmap)fingerImage[i].Clone()))
+                    using (Bitmap bitmap = new Bitmap(fingerImage[i]))
                     {
                         using (TextureBrush textureBrush = new TextureBrush(bitmap))
                         {

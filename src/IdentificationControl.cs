@@ -284,7 +284,7 @@ namespace ZenveNia
                 }
                 else if (this.m_reader.Status.Status != Constants.ReaderStatuses.DP_STATUS_READY || m_result != Constants.ResultCode.DP_SUCCESS)
                 {
-                    UpdateView(m_captureResult.ResultCode, MessageType.CaptureError, string.Empty);
+                    UpdateView(m_result, MessageType.CaptureError, string.Empty);
                     break;
                 }
 
@@ -414,7 +414,7 @@ namespace ZenveNia
                         break;
                     case MessageType.CaptureError:
                         pbPrint.Image = ZenveNia.Properties.Resources.Reader;
-                        OnIdentify(this, new IdentifyResult(this.m_captureResult.ResultCode, null));
+                        OnIdentify(this, new IdentifyResult(result, null));
                         break;
                     case MessageType.CaptureBadQuality:
                         pbPrint.Image = ZenveNia.Properties.Resources.NotIdentified;
