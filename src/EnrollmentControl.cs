@@ -133,7 +133,7 @@ namespace ZenveNia
                     m_currentFingerCount = 0;
                     for (int i = 0; i < 10; i++)
                     {
-                        fingerEnrolled[i] = ((((value >> i) % 2) == 1) ? true : false);
+                        fingerEnrolled[i] = ((value >> i) % 2) == 1;
 
                         if (fingerEnrolled[i])
                         {
@@ -166,7 +166,7 @@ namespace ZenveNia
                 {
                     for (int i = 0; i < 10; i++)
                     {
-                        fingerDisabledMask[i] = ((((value >> i) % 2) == 1) ? true : false);
+                        fingerDisabledMask[i] = ((value >> i) % 2) == 1;
                     }
                 }
             }
