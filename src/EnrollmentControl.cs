@@ -265,11 +265,11 @@ namespace ZenveNia
         {
             // The mouse position is converted to pbHands coordinates, which are the ones the
             // finger polygons are drawn in.
-            Point point = new Point(pbHands.PointToClient(MousePosition).X, pbHands.PointToClient(MousePosition).Y);
+            Point point = pbHands.PointToClient(MousePosition);
 
             for (int i = 0; i < 10; i++)
             {
-                if (PointInPolygon(new Point(point.X, point.Y), fingers[i]))
+                if (PointInPolygon(point, fingers[i]))
                 {
                     // Clicking an enrolled finger offers to delete it. Clicking a free finger that
                     // is not disabled starts enrollment. A disabled finger that is not enrolled
@@ -504,9 +504,7 @@ namespace ZenveNia
         private bool Delete()
         {
             //ask the user if they really want to do this
-            MessageBoxButtons messageBoxButtons = MessageBoxButtons.YesNo;
-
-            if (MessageBox.Show(m_deleteText, m_deleteTitleText, messageBoxButtons, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+            if (MessageBox.Show(m_deleteText, m_deleteTitleText, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
             {
                 // Only the count changes here. The caller clears the highlight and raises
                 // OnDelete.
@@ -860,11 +858,11 @@ namespace ZenveNia
 
             // Start from the last vertex so the first edge tested is the closing edge from the
             // last point back to the first.
-            Point oldPoint = new Point(polygon[polygon.Length - 1].X, polygon[polygon.Length - 1].Y);
+            Point oldPoint = polygon[polygon.Length - 1];
 
             for (int i = 0; i < polygon.Length; i++)
             {
-                Point newPoint = new Point(polygon[i].X, polygon[i].Y);
+                Point newPoint = polygon[i];
 
                 // Ordering the ends by X makes the slope comparison below independent of the
                 // direction the polygon is wound.
