@@ -448,9 +448,6 @@ namespace ZenveNia
                     UpdateView(m_captureResult.ResultCode, MessageType.CaptureComplete, string.Empty);
                     m_captureCount++;
 
-                    // Enrollment is built from pre-registration features, so use that format
-                    // when registration features are requested.
-
                     DPUruNet.Constants.Formats.Fmd format = m_formatEnrollmentFmd;
                     // The enrollment template is built from pre-registration features, so
                     // registration format is swapped for pre-registration here; every other format
